@@ -53,6 +53,20 @@ internal sealed class Window : IDisposable
         return (args.RootElement[1].GetBoolean(), args.RootElement[2].Clone());
     }
 
+    // Runs a program to its end, as a script or the window runs it: its exit code and output lines.
+    public static (int ExitCode, string[] Lines) Run(string fileName, IEnumerable<string> args, string? hwmonRoot = null)
+    {
+        var startInfo = new ProcessStartInfo(fileName, args) { RedirectStandardOutput = true, WorkingDirectory = Root };
+        if (hwmonRoot is not null)
+        {
+            startInfo.Environment["HWMON_ROOT"] = hwmonRoot;
+        }
+        using var process = Process.Start(startInfo)!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return (process.ExitCode, output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+    }
+
     // The first line that starts with the given text, within two minutes.
     public string WaitFor(string start)
     {

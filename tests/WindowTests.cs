@@ -21,6 +21,14 @@ public class WindowTests
     }
 
     [Fact]
+    public void WindowGoesToThePageInItsBuildOutput()
+    {
+        using var window = new Window();
+        var page = Path.Combine(Window.Root, "src", "bin", "Release", "net48", "ui", "index.html");
+        Assert.Equal("navigate: " + new Uri(page).AbsoluteUri, window.WaitFor("navigate: "));
+    }
+
+    [Fact]
     public void MissingPageShowsTheMissingUiPageNamingItsPath()
     {
         var page = Path.Combine(Path.GetTempPath(), "no page & such.html");

@@ -34,8 +34,8 @@ public class SensorReaderTests
         Assert.True(json.GetProperty("available").GetBoolean());
         Assert.Equal(45.7, json.GetProperty("cpuMax").GetDouble());
         Assert.Equal(61, json.GetProperty("gpuMax").GetDouble());
-        // Storage counts toward motherboardMax; the board chip's own reading counts toward none.
-        Assert.Equal(38, json.GetProperty("motherboardMax").GetDouble());
+        // The board chip's reading is the motherboard maximum; the drive's counts toward none.
+        Assert.Equal(52, json.GetProperty("motherboardMax").GetDouble());
         var sensors = json.GetProperty("sensors").EnumerateArray()
             .Select(s => (s.GetProperty("hardwareType").GetString(), s.GetProperty("sensor").GetString(), s.GetProperty("celsius").GetDouble()));
         Assert.Equal(

@@ -104,7 +104,7 @@ namespace ObraDorSensorReader
                             {
                                 gpuTemperatures.Add(celsius);
                             }
-                            else if (hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.Storage)
+                            else if (hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.Motherboard)
                             {
                                 motherboardTemperatures.Add(celsius);
                             }

@@ -1,5 +1,6 @@
 using System.Text;
 using System.Text.Json;
+using LibreHardwareMonitor.Hardware;
 
 namespace ObraDorSensorReader
 {
@@ -40,7 +41,7 @@ namespace ObraDorSensorReader
 
         private static object ReadSensors()
         {
-            var computer = new global::LibreHardwareMonitor.Hardware.Computer
+            var computer = new Computer
             {
                 IsCpuEnabled = true,
                 IsGpuEnabled = true,
@@ -76,12 +77,11 @@ namespace ObraDorSensorReader
                     {
                         // Sensors with no current reading are left out of the list entirely rather
                         // than written with a null value.
-                        if (sensor.Value is not { } numericValue)
+                        if (sensor.Value is not { } celsius)
                         {
                             continue;
                         }
 
-                        var celsius = (float)numericValue;
                         // NaN and infinities are dropped before they reach the serializer, which
                         // by default rejects non-finite floating-point values.
                         if (!float.IsFinite(celsius))
@@ -92,19 +92,19 @@ namespace ObraDorSensorReader
                         // Only temperature readings strictly between 0 and 130 count toward the
                         // maxima. Every finite reading, in or out of that range, is still listed
                         // below.
-                        if (sensor.SensorType == global::LibreHardwareMonitor.Hardware.SensorType.Temperature && celsius > 0 && celsius < 130)
+                        if (sensor.SensorType == SensorType.Temperature && celsius > 0 && celsius < 130)
                         {
-                            if (hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.Cpu)
+                            if (hardware.HardwareType == HardwareType.Cpu)
                             {
                                 cpuTemperatures.Add(celsius);
                             }
-                            else if (hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.GpuNvidia
-                                || hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.GpuAmd
-                                || hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.GpuIntel)
+                            else if (hardware.HardwareType == HardwareType.GpuNvidia
+                                || hardware.HardwareType == HardwareType.GpuAmd
+                                || hardware.HardwareType == HardwareType.GpuIntel)
                             {
                                 gpuTemperatures.Add(celsius);
                             }
-                            else if (hardware.HardwareType == global::LibreHardwareMonitor.Hardware.HardwareType.Motherboard)
+                            else if (hardware.HardwareType == HardwareType.Motherboard)
                             {
                                 motherboardTemperatures.Add(celsius);
                             }
@@ -116,7 +116,7 @@ namespace ObraDorSensorReader
                             hardwareType = hardware.HardwareType.ToString(),
                             sensor = sensor.Name,
                             sensorType = sensor.SensorType.ToString(),
-                            celsius = Math.Round((double)celsius, 1),
+                            celsius = Math.Round(celsius, 1),
                             identifier = sensor.Identifier.ToString()
                         });
                     }
@@ -146,7 +146,7 @@ namespace ObraDorSensorReader
         /// Yields a device's own sensors first, then those of its direct sub-devices, one level
         /// deep only.
         /// </summary>
-        private static IEnumerable<global::LibreHardwareMonitor.Hardware.ISensor> EnumerateSensors(global::LibreHardwareMonitor.Hardware.IHardware hardware)
+        private static IEnumerable<ISensor> EnumerateSensors(IHardware hardware)
         {
             foreach (var sensor in hardware.Sensors)
             {
@@ -168,7 +168,7 @@ namespace ObraDorSensorReader
         /// </summary>
         private static double? RoundOrNull(float? value)
         {
-            return value is null ? null : Math.Round((double)value.Value, 1);
+            return value is null ? null : Math.Round(value.Value, 1);
         }
     }
 }
